@@ -3,8 +3,6 @@ using System.Reflection;
 using R2API;
 using RoR2;
 using UnityEngine;
-using R2API.AssetPlus;
-using BepInEx.Configuration;
 using UnityEngine.Networking;
 
 namespace Natsu

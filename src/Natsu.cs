@@ -1,12 +1,10 @@
 using BepInEx;
-using BepInEx.Logging;
 using EntityStates;
 using EntityStates.Commando;
 using KinematicCharacterController;
 using R2API;
 using R2API.Utils;
 using RoR2;
-using RoR2.Networking;
 using RoR2.Orbs;
 using RoR2.Skills;
 using System;

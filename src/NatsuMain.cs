@@ -1,4 +1,3 @@
-using BepInEx.Configuration;
 using EntityStates;
 using R2API;
 using RoR2;

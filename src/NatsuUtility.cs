@@ -1,7 +1,6 @@
 using EntityStates;
 using EntityStates.Merc;
 using R2API;
-using R2API.Networking.Interfaces;
 using RoR2;
 using System.Collections.Generic;
 using UnityEngine;

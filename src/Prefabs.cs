@@ -1,4 +1,3 @@
-using Natsu.Skills;
 using R2API;
 using RoR2;
 using UnityEngine;
