@@ -188,10 +188,12 @@ namespace RoR2
         public bool CanInterruptState(InterruptPriority interruptPriority) =>
             (nextState ?? state) == null || (nextState ?? state).GetMinimumInterruptPriority() <= interruptPriority;
 
+        /// <summary>A next state set during the step is entered at its end, as the game's next frame would.</summary>
         private void FixedUpdate()
         {
             if (nextState != null) SetState(nextState);
             state?.FixedUpdate();
+            if (nextState != null) SetState(nextState);
         }
 
         public static EntityStateMachine FindByCustomName(GameObject gameObject, string customName) =>
