@@ -80,6 +80,8 @@ public class Host : IDisposable
         switch (w[0])
         {
             case "spawn":
+                if (natsu) UnityEngine.Object.Destroy(natsu.gameObject);
+                bodies.RemoveAll(b => b.label == "Natsu");
                 natsu = Spawn("Natsu", survivor.bodyPrefab, Vector3.zero, TeamIndex.Player);
                 return true;
             case "enemy" when Numbers(3):
@@ -189,19 +191,18 @@ public class Host : IDisposable
         if (machines.Any(m => (m.nextState ?? m.state) is EntityStates.StunState)) s.Append(" STUNNED");
         var input = body.inputBank;
         if (input) s.Append($" aim {input.aimDirection}");
+        var model = body.modelLocator.modelTransform;
+        var characterModel = model.GetComponent<CharacterModel>();
+        var displays = characterModel ? characterModel.itemDisplays.Where(d => d).Select(d => $"{d.name} on {d.transform.parent.name}").ToList() : new List<string>();
+        if (displays.Count > 0) s.Append($" item displays [{string.Join(", ", displays)}]");
         if (!full) return s.ToString();
         s.Append($"\n  attack speed {body.attackSpeed:0.##} move speed {body.moveSpeed:0.##} armor {body.armor:0.##}");
         s.Append($"\n  machines {string.Join(", ", machines.Select(m => $"{m.customName}={m.state?.GetType().Name ?? "-"}"))}");
-        var model = body.modelLocator.modelTransform;
-        var characterModel = model.GetComponent<CharacterModel>();
         var locator = model.GetComponent<ChildLocator>();
         var animator = model.GetComponent<Animator>();
         if (animator) s.Append($"\n  animations [{string.Join(", ", animator.layerStates.Select(l => l.Key + ": " + l.Value))}]");
         if (characterModel)
-        {
             s.Append($"\n  overlays [{string.Join(", ", characterModel.temporaryOverlays.Select(o => $"{o.originalMaterial?.name} {o.duration - o.stopwatch:0.0}s"))}]");
-            s.Append($"\n  item displays [{string.Join(", ", characterModel.itemDisplays.Where(d => d).Select(d => $"{d.name} on {d.transform.parent.name}"))}]");
-        }
         if (locator && locator.FindChild("ENDArm"))
             s.Append($"\n  ENDArm {(locator.FindChild("ENDArm").gameObject.activeSelf ? "shown" : "hidden")}, ENDEyes {(locator.FindChild("ENDEyes").gameObject.activeSelf ? "shown" : "hidden")}");
         return s.ToString();

@@ -204,13 +204,13 @@ namespace Natsu
                             if (victimBody.isBoss)
                             {
                                 // When a boss lacks SetStateOnHurt, SetStunOnObject would have
-                                // nothing to act on. In that case Utils.SetupStunComponent is
-                                // called with the attacker, not the victim.
+                                // nothing to act on. In that case Utils.SetupStunComponent gives
+                                // the victim one and stuns it.
                                 if (bossStun)
                                 {
                                     SetStateOnHurt.SetStunOnObject(victim, 1f);
                                 }
-                                else { Utils.SetupStunComponent(damageInfo.attacker); }
+                                else { Utils.SetupStunComponent(victim); }
                             }
                             else 
                             {

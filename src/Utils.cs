@@ -27,9 +27,8 @@ namespace Natsu
         public static bool IsFireDamage(DamageInfo damageInfo)
         {
             bool damageType = false;
-            // Uses == instead of a flag test, so a damage type that combines these with other
-            // flags does not count.
-            if (damageInfo.damageType == DamageType.IgniteOnHit || damageInfo.damageType == DamageType.BonusToLowHealth)
+            // A flag test, so a damage type that combines these with other flags counts too.
+            if ((damageInfo.damageType & (DamageType.IgniteOnHit | DamageType.BonusToLowHealth)) != 0)
             {
                 damageType = true;
             }
