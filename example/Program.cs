@@ -16,7 +16,7 @@ using UnityEngine.Networking;
 public class Host : IDisposable
 {
     public const string Usage = "usage: spawn | enemy X Y Z [boss] | aim X Y Z | wait SECONDS | special 1-4 | press primary|secondary|utility|special|jump | hurt AMOUNT [fire|trail] | burn | give ITEM | doppel X Y Z | status";
-    private static bool pluginsLoaded;
+    private static List<BepInPlugin> plugins;
     private readonly TextWriter output;
     private readonly List<(string label, CharacterBody body)> bodies = new List<(string, CharacterBody)>();
     private readonly List<GameObject> spawned = new List<GameObject>();
@@ -28,23 +28,29 @@ public class Host : IDisposable
         this.output = output;
         NetworkServer.active = true;
         Loadout.chosenVariants.Clear();
-        if (!pluginsLoaded) LoadPlugins();
-        pluginsLoaded = true;
+        if (plugins == null) LoadPlugins();
+        foreach (var plugin in plugins) output.WriteLine($"loaded plug-in {plugin.GUID} {plugin.Name} {plugin.Version}");
+        PrintSurvivors();
         survivor = ContentManager.survivorDefs.First(s => s.cachedName == "NATSU_NAME");
     }
 
     public IEnumerable<CharacterBody> enemies => bodies.Where(b => b.body != natsu).Select(b => b.body);
 
-    /// <summary>As the loader does: each [BepInPlugin] class of Natsu.dll goes on a live GameObject, so its Awake runs.</summary>
-    private void LoadPlugins()
+    /// <summary>As the loader does, once: each [BepInPlugin] class of Natsu.dll goes on a live GameObject, so its Awake runs.</summary>
+    private static void LoadPlugins()
     {
+        plugins = new List<BepInPlugin>();
         foreach (var type in typeof(Natsu.Natsu).Assembly.GetTypes())
         {
             var plugin = type.GetCustomAttribute<BepInPlugin>();
             if (plugin == null) continue;
             new GameObject(plugin.Name).AddComponent(type);
-            output.WriteLine($"loaded plug-in {plugin.GUID} {plugin.Name} {plugin.Version}");
+            plugins.Add(plugin);
         }
+    }
+
+    private void PrintSurvivors()
+    {
         foreach (var s in ContentManager.survivorDefs)
         {
             output.WriteLine($"survivor {Language.GetString(s.cachedName)}: {Language.GetString(s.descriptionToken)}");
