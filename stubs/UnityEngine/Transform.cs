@@ -1,10 +1,12 @@
 // Stand-in for UnityEngine.CoreModule's Transform: parent, children, local and world position,
 // rotation and scale, forward, Find by child name.
+using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component
+    /// <summary>Enumerates its children, as the engine's does.</summary>
+    public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
         private Transform parentTransform;
@@ -52,5 +54,6 @@ namespace UnityEngine
         }
 
         public Transform Find(string childName) => children.Find(c => c.name == childName);
+        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 }
