@@ -59,7 +59,7 @@ namespace EntityStates
             public string playbackRateParam;
         }
 
-        protected float attackSpeedStat = 1f, moveSpeedStat = 7f, damageStat, critStat;
+        protected float attackSpeedStat, moveSpeedStat, damageStat, critStat;
         protected bool isGrounded => characterMotor && characterMotor.isGrounded;
 
         public override void OnEnter()
