@@ -60,7 +60,6 @@ namespace RoR2
         public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
         public ModelLocator modelLocator => GetComponent<ModelLocator>();
         public Inventory inventory => GetComponent<Inventory>();
-        public Vector3 corePosition => transform.position;
 
         private void Awake() => RecalculateStats();
 
@@ -148,7 +147,6 @@ namespace RoR2
         public bool dontShowHealthbar;
 
         public bool alive => health > 0f;
-        public float fullHealth => body ? body.maxHealth : health;
 
         private void Awake() => body = GetComponent<CharacterBody>();
 
@@ -241,9 +239,6 @@ namespace RoR2
     {
         public GameObject bodyPrefab;
         public TeamIndex teamIndex = TeamIndex.Monster;
-        [NonSerialized] private CharacterBody body;
-
-        public CharacterBody GetBody() => body;
 
         /// <summary>Spawns its body prefab, live, on its own team.</summary>
         public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
@@ -252,7 +247,7 @@ namespace RoR2
             bodyObject.transform.position = position;
             bodyObject.transform.rotation = rotation;
             bodyObject.GetComponent<TeamComponent>().teamIndex = teamIndex;
-            return body = bodyObject.GetComponent<CharacterBody>();
+            return bodyObject.GetComponent<CharacterBody>();
         }
     }
 }

@@ -41,7 +41,6 @@ namespace RoR2
         public class Node
         {
             public string name;
-            public bool shouldShowUnviewed;
             public Node parent;
 
             public Node(string name, bool isFolder, Node parent = null)
