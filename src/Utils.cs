@@ -3,7 +3,6 @@ using R2API;
 using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;
-using System.Threading.Tasks;
 using System.Linq;
 
 namespace Natsu
@@ -45,15 +44,16 @@ namespace Natsu
 
         public static void SetupStunComponent(GameObject targetObj)
         {
-            EntityStateMachine entityStateMachine = targetObj.AddComponent<EntityStateMachine>();
+            // A former call's machine is reused, so repeated stuns do not pile machines up.
+            EntityStateMachine entityStateMachine = EntityStateMachine.FindByCustomName(targetObj, "Idle") ?? targetObj.AddComponent<EntityStateMachine>();
             entityStateMachine.customName = "Idle";
             entityStateMachine.initialStateType = new EntityStates.SerializableEntityStateType(typeof(EntityStates.Idle));
             entityStateMachine.mainStateType = new EntityStates.SerializableEntityStateType(typeof(EntityStates.Idle));
             // Requires a NetworkStateMachine on the target, or the next line throws. The new
-            // machine is appended so it gets networked along with the existing ones.
+            // machine is appended once so it gets networked along with the existing ones.
             NetworkStateMachine networkStateMachine = targetObj.GetComponent<NetworkStateMachine>();
             List<EntityStateMachine> list = networkStateMachine.stateMachines.ToList<EntityStateMachine>();
-            list.Add(entityStateMachine);
+            if (!list.Contains(entityStateMachine)) list.Add(entityStateMachine);
             networkStateMachine.stateMachines = list.ToArray();
             SetStateOnHurt setStateOnHurt = targetObj.AddComponent<SetStateOnHurt>();
             // GetComponent returns the first EntityStateMachine on the object. That may be an
@@ -67,8 +67,8 @@ namespace Natsu
             setStateOnHurt.canBeStunned = true;
             setStateOnHurt.SetStun(1f);
 
-            //Hook a delay function to it, and run the RemoveStunComponent function after 1s
-            Task.Delay(1100).ContinueWith(t => RemoveStunComponent(targetObj));
+            //Destroy this temporary SetStateOnHurt, not the body's own, after 1.1s of game time on the main thread
+            Object.Destroy(setStateOnHurt, 1.1f);
         }
 
 

@@ -65,6 +65,19 @@ namespace Natsu.Tests
                 Assert.False(host.natsu.Stunned(out _));
                 Assert.Null(EntityStateMachine.FindByCustomName(host.natsu.gameObject, "Idle"));
             }
+            // The stun set-up takes off only its own SetStateOnHurt, after 1.1 s of game time, and
+            // a second set-up on the same boss adds no second machine.
+            using (var host = Play.Run("enemy 0 0 8", "enemy 0 0 -8 boss"))
+            {
+                var own = host.Enemy(0).GetComponent<SetStateOnHurt>();
+                Utils.SetupStunComponent(host.Enemy(0).gameObject);
+                Utils.SetupStunComponent(host.Enemy(1).gameObject);
+                host.Then("wait 1.2");
+                Assert.Same(own, host.Enemy(0).GetComponents<SetStateOnHurt>().Single());
+                Assert.Empty(host.Enemy(1).GetComponents<SetStateOnHurt>());
+                Utils.SetupStunComponent(host.Enemy(1).gameObject);
+                Assert.Single(host.Enemy(1).GetComponent<NetworkStateMachine>().stateMachines, m => m.customName == "Idle");
+            }
         }
 
         [Fact]

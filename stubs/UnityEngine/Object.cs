@@ -3,6 +3,7 @@
 // Prefabs (from bundles, resources, PrefabAPI) are not live; objects made by Instantiate or
 // new GameObject are: there Awake runs when a component is added or cloned, Start before the
 // first fixed step, and Engine.FixedStep runs FixedUpdate on every live, active behaviour.
+// Destroy with a delay removes the object once that much game time has passed.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,6 +18,7 @@ namespace UnityEngine
     {
         internal static readonly object sync = new object();
         internal static readonly List<Object> all = new List<Object>();
+        internal static readonly List<(Object obj, float time)> timedDestroys = new List<(Object, float)>();
         [NonSerialized] internal bool destroyed;
         private string objectName = "";
 
@@ -48,6 +50,11 @@ namespace UnityEngine
         }
 
         public static void Destroy(Object obj) => DestroyImmediate(obj);
+
+        public static void Destroy(Object obj, float t)
+        {
+            lock (sync) timedDestroys.Add((obj, Time.fixedTime + t));
+        }
 
         public static void DestroyImmediate(Object obj)
         {
@@ -235,6 +242,13 @@ namespace UnityEngine
             foreach (var b in behaviours)
                 if (b && b.enabled) b.Call("FixedUpdate");
             Time.fixedTime += Time.fixedDeltaTime;
+            Object[] due;
+            lock (Object.sync)
+            {
+                due = Object.timedDestroys.Where(d => d.time <= Time.fixedTime).Select(d => d.obj).ToArray();
+                Object.timedDestroys.RemoveAll(d => d.time <= Time.fixedTime);
+            }
+            foreach (var obj in due) Object.Destroy(obj);
         }
     }
 
