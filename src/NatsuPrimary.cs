@@ -145,9 +145,9 @@ namespace Natsu
                     this.isInHitPause = false;
                 }
             }
-            else
+            if (this.isInHitPause)
             {
-                // On non-authority clients the motor velocity and the "M1" parameter are zeroed
+                // While the hit pause lasts, the motor velocity and the "M1" parameter are zeroed
                 // each tick.
                 base.characterMotor.velocity = Vector3.zero;
                 this.animator.SetFloat("M1", 0f);

@@ -105,7 +105,8 @@ namespace Natsu
                 // Example: at move speed 7 the dash covers 7 * 2.5 = 17.5 units per second.
                 base.characterMotor.rootMotion += base.inputBank.aimDirection * (this.moveSpeedStat * this.speedCoefficient * Time.fixedDeltaTime);
             }
-            if (this.attack.Fire(this.hurtBoxes))
+            // Only the authority fires the attack, so the dash hits once however many copies run it.
+            if (base.isAuthority && this.attack.Fire(this.hurtBoxes))
             {
                 // The dash ends only if a hit hurtbox has a health component.
                 for (int i = 0; i < this.hurtBoxes.Count; i++)

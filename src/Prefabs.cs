@@ -132,7 +132,7 @@ namespace Natsu
 
             // This reuses the cone's distortionMat, so any later change to that material shows on
             // both objects.
-            spheresuleMesh2 = PrefabAPI.InstantiateClone(Assets.MainAssetBundle.LoadAsset<GameObject>("Spheresule"), "NatsuSpheresuleMesh", true);
+            spheresuleMesh2 = PrefabAPI.InstantiateClone(Assets.MainAssetBundle.LoadAsset<GameObject>("Spheresule"), "NatsuSpheresuleMesh2", true);
             spheresuleMesh2.GetComponent<Renderer>().material = distortionMat;
             spheresuleMesh2.AddComponent<NetworkIdentity>();
 
