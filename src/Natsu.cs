@@ -795,22 +795,22 @@ namespace Natsu
 
         private void PassiveSetup()
         {
-            var componentInChildren = characterPrefab.GetComponent<SkillLocator>();
+            var skillLocator = characterPrefab.GetComponent<SkillLocator>();
 
             LanguageAPI.Add("NATSU_PASSIVE_NAME", "Fire Dragon's Scales");
             // The 10% figure is whatever CrocoRegen gives. The 3 seconds matches the duration used
             // in HealthComponent_TakeDamage.
             LanguageAPI.Add("NATSU_PASSIVE_DESCRIPTION", "Natsu Does not take Fire Damage. Whenever he is hit by it, gain <style=cIsHealing>10% max health regen</style> for 3 seconds.");
 
-            componentInChildren.passiveSkill.enabled = true;
-            componentInChildren.passiveSkill.skillNameToken = "NATSU_PASSIVE_NAME";
-            componentInChildren.passiveSkill.skillDescriptionToken = "NATSU_PASSIVE_DESCRIPTION";
-            componentInChildren.passiveSkill.icon = Assets.MainAssetBundle.LoadAsset<Sprite>("passive");
+            skillLocator.passiveSkill.enabled = true;
+            skillLocator.passiveSkill.skillNameToken = "NATSU_PASSIVE_NAME";
+            skillLocator.passiveSkill.skillDescriptionToken = "NATSU_PASSIVE_DESCRIPTION";
+            skillLocator.passiveSkill.icon = Assets.MainAssetBundle.LoadAsset<Sprite>("passive");
         }
 
         private void PrimarySetup()
         {
-            var componentInChildren = characterPrefab.GetComponent<SkillLocator>();
+            var skillLocator = characterPrefab.GetComponent<SkillLocator>();
 
             LanguageAPI.Add("NATSU_M1", "Fire Dragon's Iron Fist");
             LanguageAPI.Add("NATSU_M1_DESCRIPTION", "Natsu envelopes his fist in flames and punches an enemy for <style=cIsDamage>200% damage</style>.");
@@ -838,13 +838,13 @@ namespace Natsu
 
             ContentAddition.AddSkillDef(primaryMeleeDef);
 
-            componentInChildren.primary = characterPrefab.AddComponent<GenericSkill>();
+            skillLocator.primary = characterPrefab.AddComponent<GenericSkill>();
             SkillFamily newPrimaryFam = ScriptableObject.CreateInstance<SkillFamily>();
             newPrimaryFam.variants = new SkillFamily.Variant[1];
             // _skillFamily is private, so it is set by reflection, and the family is then read
             // back through the public property.
-            Reflection.SetFieldValue<SkillFamily>(componentInChildren.primary, "_skillFamily", newPrimaryFam);
-            SkillFamily primaryFam = componentInChildren.primary.skillFamily;
+            Reflection.SetFieldValue<SkillFamily>(skillLocator.primary, "_skillFamily", newPrimaryFam);
+            SkillFamily primaryFam = skillLocator.primary.skillFamily;
 
             primaryFam.variants[0] = new SkillFamily.Variant
             {
@@ -857,7 +857,7 @@ namespace Natsu
 
         private void SecondarySetup()
         {
-            var componentInChildren = characterPrefab.GetComponent<SkillLocator>();           
+            var skillLocator = characterPrefab.GetComponent<SkillLocator>();           
 
             LanguageAPI.Add("NATSU_M2", "Fire Dragon's Roar");
             LanguageAPI.Add("NATSU_M2_DESCRIPTION", "Natsu Exhales a cone of fire in front of him dealing <style=cIsDamage>100% damage</style> per hit.");
@@ -885,11 +885,11 @@ namespace Natsu
 
             ContentAddition.AddSkillDef(Spell);
 
-            componentInChildren.secondary = characterPrefab.AddComponent<GenericSkill>();
+            skillLocator.secondary = characterPrefab.AddComponent<GenericSkill>();
             SkillFamily newSecondaryFam = ScriptableObject.CreateInstance<SkillFamily>();
             newSecondaryFam.variants = new SkillFamily.Variant[1];
-            Reflection.SetFieldValue<SkillFamily>(componentInChildren.secondary, "_skillFamily", newSecondaryFam);
-            SkillFamily secondaryFam = componentInChildren.secondary.skillFamily;
+            Reflection.SetFieldValue<SkillFamily>(skillLocator.secondary, "_skillFamily", newSecondaryFam);
+            SkillFamily secondaryFam = skillLocator.secondary.skillFamily;
 
             secondaryFam.variants[0] = new SkillFamily.Variant
             {
@@ -902,7 +902,7 @@ namespace Natsu
 
         private void UtilitySetup()
         {
-            var componentInChildren = characterPrefab.GetComponent<SkillLocator>();
+            var skillLocator = characterPrefab.GetComponent<SkillLocator>();
 
             LanguageAPI.Add("NATSU_UTIL", "Fire Dragon's Sword Horn");
             LanguageAPI.Add("NATSU_UTIL_DESCRIPTION", "Natsu envelopes his entire body in flames and dashes in the direction he is facing stopping on the first enemy hit dealing <style=cIsDamage>400% damage</style>. Can be canceled by pressing jump.");
@@ -931,24 +931,24 @@ namespace Natsu
 
             ContentAddition.AddSkillDef(Spell);
 
-            componentInChildren.utility = characterPrefab.AddComponent<GenericSkill>();
-            SkillFamily newSecondaryFam = ScriptableObject.CreateInstance<SkillFamily>();
-            newSecondaryFam.variants = new SkillFamily.Variant[1];
-            Reflection.SetFieldValue<SkillFamily>(componentInChildren.utility, "_skillFamily", newSecondaryFam);
-            SkillFamily secondaryFam = componentInChildren.utility.skillFamily;
+            skillLocator.utility = characterPrefab.AddComponent<GenericSkill>();
+            SkillFamily newUtilityFam = ScriptableObject.CreateInstance<SkillFamily>();
+            newUtilityFam.variants = new SkillFamily.Variant[1];
+            Reflection.SetFieldValue<SkillFamily>(skillLocator.utility, "_skillFamily", newUtilityFam);
+            SkillFamily utilityFam = skillLocator.utility.skillFamily;
 
-            secondaryFam.variants[0] = new SkillFamily.Variant
+            utilityFam.variants[0] = new SkillFamily.Variant
             {
                 skillDef = Spell,
                 viewableNode = new ViewablesCatalog.Node(Spell.skillNameToken, false, null)
             };
 
-            ContentAddition.AddSkillFamily(secondaryFam);
+            ContentAddition.AddSkillFamily(utilityFam);
         }
 
         private void SpecialSetup()
         {
-            var componentInChildren = characterPrefab.GetComponent<SkillLocator>();
+            var skillLocator = characterPrefab.GetComponent<SkillLocator>();
 
             LanguageAPI.Add("NATSU_SPEC", "Dragon Force");            
             LanguageAPI.Add("NATSU_SPEC_DESCRIPTION", "Natsu is covered with patches of scales, gaining <style=cIsHealing>+30 armor</style>, <style=cIsUtility>+45% movement speed</style>  and <style=cIsUtility>+55% attack speed</style>.");
@@ -986,12 +986,12 @@ namespace Natsu
 
             // All four specials share one family. Each variant has the same state, NatsuSpecial,
             // which is expected to pick its mode from the skillDef that was chosen.
-            componentInChildren.special = characterPrefab.AddComponent<GenericSkill>();
-            SkillFamily newSecondaryFam = ScriptableObject.CreateInstance<SkillFamily>();
-            newSecondaryFam.variants = new SkillFamily.Variant[1];
-            Reflection.SetFieldValue<SkillFamily>(componentInChildren.special, "_skillFamily", newSecondaryFam);
+            skillLocator.special = characterPrefab.AddComponent<GenericSkill>();
+            SkillFamily newSpecialFam = ScriptableObject.CreateInstance<SkillFamily>();
+            newSpecialFam.variants = new SkillFamily.Variant[1];
+            Reflection.SetFieldValue<SkillFamily>(skillLocator.special, "_skillFamily", newSpecialFam);
 
-            SkillFamily special = componentInChildren.special.skillFamily;
+            SkillFamily special = skillLocator.special.skillFamily;
 
             special.variants[0] = new SkillFamily.Variant
             {
