@@ -92,11 +92,11 @@ namespace Natsu
             base.characterDirection.moveVector = base.GetAimRay().direction;
 
             this.fireTimer += Time.fixedDeltaTime;
-            float num = this.fireFrequency * base.characterBody.attackSpeed;
+            float fireRate = this.fireFrequency * base.characterBody.attackSpeed;
             // Interval between hits. Example: at attack speed 1, 1 / 1.4 * 0.15 ≈ 0.107 s, about
             // nine hits per second.
-            float num2 = 1f / num * 0.15f;
-            if (this.fireTimer > num2 && base.isAuthority)
+            float fireInterval = 1f / fireRate * 0.15f;
+            if (this.fireTimer > fireInterval && base.isAuthority)
             {
                 this.Fire();
                 this.fireTimer = 0f;

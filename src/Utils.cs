@@ -111,9 +111,7 @@ namespace Natsu
         public static Material InstantiateMaterial(Color color, Texture tex, Color emColor, float emPower, Texture emTex, float normStr, Texture normTex)
         {
             Material material = Object.Instantiate<Material>(RoR2.LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody").GetComponentInChildren<CharacterModel>().baseRendererInfos[0].defaultMaterial);
-            bool flag = material;
-            Material result;
-            if (flag)
+            if (material)
             {
                 material.SetColor("_Color", color);
                 material.SetTexture("_MainTex", tex);
@@ -122,13 +120,8 @@ namespace Natsu
                 material.SetTexture("_EmTex", emTex);
                 material.SetFloat("_NormalStrength", normStr);
                 material.SetTexture("_NormalTex", normTex);
-                result = material;
             }
-            else
-            {
-                result = material;
-            }
-            return result;
+            return material;
         }
 
         /// <summary>
