@@ -541,11 +541,7 @@ namespace Natsu
                 natsuSkin
             };
 
-            TeamComponent teamComp = null;
-            // Both branches fetch the same component, so teamComp is null only if the Commando
-            // clone had no TeamComponent.
-            if (characterPrefab.GetComponent<TeamComponent>() != null) teamComp = characterPrefab.GetComponent<TeamComponent>();
-            else teamComp = characterPrefab.GetComponent<TeamComponent>();
+            TeamComponent teamComp = characterPrefab.GetComponent<TeamComponent>();
             teamComp.hideAllyCardDisplay = false;
             teamComp.teamIndex = TeamIndex.None;
 
