@@ -664,12 +664,12 @@ namespace Natsu
             };
             // Any bone name not found by ChildLocator returns null and is skipped here. AddJoint
             // below, however, has no such guard.
-            foreach (var bone3 in ragdollController.bones)
+            foreach (var bone in ragdollController.bones)
             {
-                if (bone3)
+                if (bone)
                 {
-                    bone3.gameObject.layer = LayerIndex.ragdoll.intVal;
-                    Collider collider = bone3.GetComponent<Collider>();
+                    bone.gameObject.layer = LayerIndex.ragdoll.intVal;
+                    Collider collider = bone.GetComponent<Collider>();
                     if (collider)
                     {
                         collider.material = ragdollMat;
